@@ -109,7 +109,7 @@ namespace AppServer
                 // The end record (or a closed connection) ends the session.
                 stream.WriteByte(0x07);
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            catch (Exception)
             {
             }
             finally
@@ -148,18 +148,28 @@ namespace AppServer
             Console.WriteLine("{0} {1} {2}", service.User, operation.Name,
                 args.Length == 0 ? "" : args[0] is object[] items ? string.Join(",", items) : args[0]);
 
-            object result;
+            Message reply;
             try
             {
                 if (service.User == null && operation.Name != "ProgramLogin" && operation.Name != "BuscarFechaServidor")
                     throw new FaultException("Sesión no iniciada");
-                result = operation.Invoke(service, args);
+                object result = operation.Invoke(service, args);
+                reply = Message.CreateMessage(request.Version, operation.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Body(w =>
+                {
+                    w.WriteStartElement(operation.Name + "Response", Ns);
+                    if (operation.ReturnType != typeof(void)) Serializer(operation.ReturnType, operation.Name + "Result").WriteObject(w, result);
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        if (parameters[i].ParameterType.IsByRef) Serializer(parameters[i].ParameterType, parameters[i].Name).WriteObject(w, args[i]);
+                    }
+                    w.WriteEndElement();
+                }));
             }
             catch (Exception e)
             {
                 // The fault goes back as a SOAP 1.2 Fault with its message as the reason.
                 string text = (e is TargetInvocationException ? e.InnerException : e).Message;
-                return Message.CreateMessage(request.Version, "http://www.w3.org/2005/08/addressing/soap/fault", new Body(w =>
+                reply = Message.CreateMessage(request.Version, "http://www.w3.org/2005/08/addressing/soap/fault", new Body(w =>
                 {
                     const string Soap = "http://www.w3.org/2003/05/soap-envelope";
                     w.WriteStartElement("Fault", Soap);
@@ -178,16 +188,6 @@ namespace AppServer
                 }));
             }
 
-            Message reply = Message.CreateMessage(request.Version, operation.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Body(w =>
-            {
-                w.WriteStartElement(operation.Name + "Response", Ns);
-                if (operation.ReturnType != typeof(void)) Serializer(operation.ReturnType, operation.Name + "Result").WriteObject(w, result);
-                for (int i = 0; i < parameters.Length; i++)
-                {
-                    if (parameters[i].ParameterType.IsByRef) Serializer(parameters[i].ParameterType, parameters[i].Name).WriteObject(w, args[i]);
-                }
-                w.WriteEndElement();
-            }));
             reply.Headers.RelatesTo = request.Headers.MessageId;
             return reply;
         }
