@@ -111,6 +111,7 @@ namespace AppServer
             }
             catch (Exception)
             {
+                // A broken connection, or a message that the stand-in can't read, ends that session.
             }
             finally
             {
