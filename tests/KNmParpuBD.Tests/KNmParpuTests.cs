@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using AppServer;
-using KNmParpuBD;
 using Xunit;
 
 namespace KNmParpuBD.Tests
@@ -149,6 +148,7 @@ namespace KNmParpuBD.Tests
 
             Restart(Users);
             Assert.Throws<COMException>(() => parpu.Generic(new object[] { "x" }, out _));
+            parpu.Set_Appserver("net.tcp://localhost:" + port, "KNmParpu");
             Login();
             Restart(Users);
             object param = null, owner = null;
