@@ -466,8 +466,7 @@ namespace KNmParpuBD
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int Retorno = com.GenerarRMT(DataIN);
-                return Retorno;
+                return com.GenerarRMT(DataIN);
             }
             catch (FaultException ex)
             {
@@ -556,7 +555,7 @@ namespace KNmParpuBD
         /// Not attached to any channel event, so a faulted channel is only found when the next call
         /// fails.
         /// </summary>
-        private void OnChannelFaulted(System.Object sender, System.EventArgs e)
+        private void OnChannelFaulted(object sender, EventArgs e)
         {
         }
 
