@@ -112,7 +112,7 @@ namespace KNmParpuBD
             object[] param;
             // The service takes object[] by ref, so a scalar parameter is wrapped as a single
             // element. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 param = (object[])Params;
             }
